@@ -110,7 +110,7 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
             if (bom[0] == 0xef && bom[1] == 0xbb && bom[2] == 0xbf) return Encoding.UTF8;
             if (bom[0] == 0xff && bom[1] == 0xfe) return Encoding.Unicode; //UTF-16LE
             if (bom[0] == 0xfe && bom[1] == 0xff) return Encoding.BigEndianUnicode; //UTF-16BE
-            if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) return Encoding.UTF32;
+            if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) return new UTF32Encoding(true, true); //UTF-32BE
 
             // Used only when none of the byte order marks above matched.
             using (StreamReader iStream = new StreamReader(filename, detectEncodingFromByteOrderMarks: true))
@@ -224,6 +224,7 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
             _value = ori._value;
             _valueBkp = ori._valueBkp;
             _valueBkpIsDifferent = ori._valueBkpIsDifferent;
+            _keyBkpNotPresent = ori._keyBkpNotPresent;
         }
         #endregion
 
