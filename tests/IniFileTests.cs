@@ -1,0 +1,89 @@
+using System.IO;
+using Xunit;
+
+namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
+{
+    /// <summary>
+    ///     Jobs 2 to 4: KeyData writing and reading INI files through the kernel32 stand-in.
+    /// </summary>
+    public class IniFileTests
+    {
+        private const string Root = "__ROOT__global__";
+
+        // The file's folder sits alone in a folder of its own, so copies that land beside it show.
+        private readonly string _parent = Directory.CreateTempSubdirectory().FullName;
+
+        private string NewPath(params string[] lines)
+        {
+            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(_parent, "ini")).FullName, "file.ini");
+            if (lines.Length > 0)
+                File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        #region Job 2
+
+        [Fact]
+        public void WriteReplacesAndAddsKeysAndSections()
+        {
+            string path = NewPath("[First]", "A=1", "B=2", "", "[Second]", "C=3");
+
+            new KeyData("A", "First").IniWriteValueString(path, "First", "10");
+            new KeyData("D", "Second").IniWriteValueString(path, "Second", "4");
+            new KeyData("E", "Third").IniWriteValueString(path, "Third", "5");
+
+            Assert.Equal(new[] { "[First]", "A=10", "B=2", "", "[Second]", "C=3", "D=4", "[Third]", "E=5" },
+                File.ReadAllLines(path));
+        }
+
+        #endregion
+
+        #region Job 3
+
+        [Fact]
+        public void RootWriteReplacesAndAddsKeysAboveTheFirstSection()
+        {
+            string path = NewPath("; root comment", "Name=old", "Other=2", "", "[First]", "Name=1");
+
+            new KeyData("Name", Root).IniWriteValueString(path, Root, "new");
+            bool status = new KeyData("Added", Root).WritePrivateProfileStringROOT(path, "x");
+
+            Assert.True(status);
+            Assert.Equal(new[] { "; root comment", "Name=new", "Other=2", "Added=x", "", "[First]", "Name=1" },
+                File.ReadAllLines(path));
+            Assert.Equal(new[] { Path.GetDirectoryName(path) }, Directory.GetFileSystemEntries(_parent));
+            Assert.Equal(new[] { path }, Directory.GetFiles(Path.GetDirectoryName(path)));
+        }
+
+        [Fact]
+        public void RootWriteToAMissingFileWritesNothing()
+        {
+            string path = NewPath();
+
+            Assert.True(new KeyData("Name", Root).WritePrivateProfileStringROOT(path, "x"));
+            Assert.False(File.Exists(path));
+        }
+
+        #endregion
+
+        #region Job 4
+
+        [Fact]
+        public void ReadGivesTheValueOrEmptyAndAtMost254Chars()
+        {
+            string path = NewPath();
+            KeyData key = new KeyData("Name", "Main");
+            Assert.Equal("", key.IniReadValueString(path, "Main"));
+
+            key.IniWriteValueString(path, "Main", "value");
+            Assert.Equal("value", key.IniReadValueString(path, "Main"));
+            Assert.Equal("", new KeyData("Missing", "Main").IniReadValueString(path, "Main"));
+            Assert.Equal("", key.IniReadValueString(path, "Other"));
+
+            key.IniWriteValueString(path, "Main", new string('v', 300));
+            Assert.Equal(new string('v', 254), key.IniReadValueString(path, "Main"));
+        }
+
+        #endregion
+    }
+}
