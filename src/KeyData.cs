@@ -65,13 +65,16 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
         {
             // This section name marks keys that sit outside any section. They take the
             // header-insertion path, because the API cannot write them directly.
+            // A failed write throws, so a caller never takes an unwritten value for written.
             if (Section != "__ROOT__global__")
             {
-                WritePrivateProfileString(Section, KeyName, Value, path);
+                if (WritePrivateProfileString(Section, KeyName, Value, path) == 0)
+                    throw new IOException("Key " + KeyName + " could not be written to " + path);
             }
             else
             {
-                WritePrivateProfileStringROOT(path, Value);
+                if (!WritePrivateProfileStringROOT(path, Value))
+                    throw new IOException("Key " + KeyName + " could not be written to " + path);
             }
         }
 
@@ -99,7 +102,7 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
         public Encoding GetEncoding(string filename)
         {
             var bom = new byte[4];
-            using (var file = new FileStream(filename, FileMode.Open))
+            using (var file = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 // Files shorter than four bytes leave the remaining BOM bytes at zero.
                 file.Read(bom, 0, 4);
@@ -133,11 +136,13 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
                 // minute reuse the same temporary and backup names.
                 string tempPath = fileDirectory + "\\" + System.DateTime.Now.ToString("yyyyMMdd_HHmm_") + fileNameWithoutExt + fileExt;
                 string tempPathBKP = fileDirectory + "\\" + System.DateTime.Now.ToString("yyyyMMdd_HHmm") + "_BKP_" + fileNameWithoutExt + fileExt;
+                bool backupTaken = false;
                 try
                 {
                     // The backup is taken before any change, so the catch block can put the
-                    // original content back whatever step fails.
+                    // original content back whatever later step fails.
                     File.Copy(path, tempPathBKP, true);
+                    backupTaken = true;
 
                     // ISO-8859-1 maps each byte to exactly one char, so reading and writing with
                     // it passes the file's bytes through unchanged.
@@ -171,7 +176,8 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
                 catch (System.Exception)
                 {
                     status = false;
-                    File.Copy(tempPathBKP, path, true);
+                    if (backupTaken)
+                        File.Copy(tempPathBKP, path, true);
                 }
             }
             // Also returns true when the file does not exist, although nothing was written then.

@@ -34,6 +34,8 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
 
             Assert.Equal(new[] { "[First]", "A=10", "B=2", "", "[Second]", "C=3", "D=4", "[Third]", "E=5" },
                 File.ReadAllLines(path));
+            Assert.Throws<IOException>(() =>
+                new KeyData("A", "First").IniWriteValueString(Path.Combine(_parent, "missing", "file.ini"), "First", "1"));
         }
 
         #endregion
@@ -53,6 +55,21 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
                 File.ReadAllLines(path));
             Assert.Equal(new[] { Path.GetDirectoryName(path) }, Directory.GetFileSystemEntries(_parent));
             Assert.Equal(new[] { path }, Directory.GetFiles(Path.GetDirectoryName(path)));
+        }
+
+        [Fact]
+        public void RootWriteFailingAtTheBackupReportsItAndLeavesTheFile()
+        {
+            string path = NewPath("Name=old", "[First]");
+            KeyData key = new KeyData("Name", Root);
+
+            // The lock makes the first step, the backup copy, fail.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.False(key.WritePrivateProfileStringROOT(path, "new"));
+                Assert.Throws<IOException>(() => key.IniWriteValueString(path, Root, "new"));
+            }
+            Assert.Equal(new[] { "Name=old", "[First]" }, File.ReadAllLines(path));
         }
 
         [Fact]
