@@ -63,19 +63,20 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
 
         public void IniWriteValueString(string path, string Section, string Value)
         {
+            bool written;
             // This section name marks keys that sit outside any section. They take the
             // header-insertion path, because the API cannot write them directly.
-            // A failed write throws, so a caller never takes an unwritten value for written.
             if (Section != "__ROOT__global__")
             {
-                if (WritePrivateProfileString(Section, KeyName, Value, path) == 0)
-                    throw new IOException("Key " + KeyName + " could not be written to " + path);
+                written = WritePrivateProfileString(Section, KeyName, Value, path) != 0;
             }
             else
             {
-                if (!WritePrivateProfileStringROOT(path, Value))
-                    throw new IOException("Key " + KeyName + " could not be written to " + path);
+                written = WritePrivateProfileStringROOT(path, Value);
             }
+            // A failed write throws, so a caller never takes an unwritten value for written.
+            if (!written)
+                throw new IOException("Key " + KeyName + " could not be written to " + path);
         }
 
         private bool LineIsComment(string strLine)
