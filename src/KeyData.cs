@@ -84,12 +84,12 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser
             bool bReturnValue = false;
             char chComment = ';';
             char hash = '#';
-            char hash2 = '*';
+            char asterisk = '*';
             Regex semiColoumnComment = new Regex(chComment + ".*");
             Regex hashComment = new Regex(hash + ".*");
             // '*' is a regex quantifier and needs escaping, while ';' and '#' do not. A marker
             // anywhere in the line counts, not only at its start.
-            Regex asteriskComment = new Regex(@"\" + hash2 + ".*");
+            Regex asteriskComment = new Regex(@"\" + asterisk + ".*");
 
             string semiColoumnFound = semiColoumnComment.Match(strLine).Value.Trim();
             string hashFound = hashComment.Match(strLine).Value.Trim();
