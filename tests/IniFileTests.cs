@@ -4,7 +4,7 @@ using Xunit;
 namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
 {
     /// <summary>
-    ///     Jobs 2 to 4: KeyData writing and reading INI files through the kernel32 stand-in.
+    ///     KeyData writing and reading INI files through the kernel32 stand-in.
     /// </summary>
     public class IniFileTests
     {
@@ -21,7 +21,7 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
             return path;
         }
 
-        #region Job 2
+        #region Writing in a section
 
         [Fact]
         public void WriteReplacesAndAddsKeysAndSections()
@@ -40,7 +40,7 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
 
         #endregion
 
-        #region Job 3
+        #region Writing at the root
 
         [Fact]
         public void RootWriteReplacesAndAddsKeysAboveTheFirstSection()
@@ -83,7 +83,7 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
 
         #endregion
 
-        #region Job 4
+        #region Reading
 
         [Fact]
         public void ReadGivesTheValueOrEmptyAndAtMost254Chars()

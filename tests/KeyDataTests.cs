@@ -5,11 +5,11 @@ using Xunit;
 namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
 {
     /// <summary>
-    ///     Job 1 (one key's data) and job 5 (a file's encoding from its byte-order mark).
+    ///     One key's data, and a file's encoding from its byte-order mark.
     /// </summary>
     public class KeyDataTests
     {
-        #region Job 1
+        #region Key data
 
         [Fact]
         public void EmptyKeyNameIsRejected()
@@ -45,7 +45,7 @@ namespace Elvovia.Setup.ClassLibraries.FileIniParser.Tests
 
         #endregion
 
-        #region Job 5
+        #region Encoding
 
         [Theory]
         [InlineData(new byte[] { 0x2b, 0x2f, 0x76, 0x38 }, 65000)]
